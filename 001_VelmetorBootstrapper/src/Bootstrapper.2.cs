@@ -11,7 +11,7 @@ using Velmetor.EngineBase;
 
 namespace Velmetor.Bootstrapper
 {
-    public static class Bootstrapper
+    public static partial class Bootstrapper
     {
         #region Fields
         public static Action<string> TrustFileAction = null;
@@ -133,29 +133,6 @@ namespace Velmetor.Bootstrapper
             LogClass.GeneralLog.WriteToLog(LogEventType.Crit, message);
         }
 
-        private static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
-        {
-            try
-            {
-                string message = e.ExceptionObject.ToString();
-                Console.WriteLine(message);
-                message += string.Format("{0}Current-Thread-ID: {1}{0}Current-Thread-Name: {2}{0}Callstack: {3}{0}", Environment.NewLine, Thread.CurrentThread.ManagedThreadId, Thread.CurrentThread.Name, Environment.StackTrace);
-
-                if (!EventLog.SourceExists("velmetor"))
-                    EventLog.CreateEventSource("velmetor", "Application");
-                EventLog.WriteEntry("velmetor", message, EventLogEntryType.Error, 0);
-                LogClass.GeneralLog.WriteToLog(LogEventType.Crit, message);
-            }
-            finally
-            {
-                // Rethrowing on a terminating exception keeps the process ending as it would
-                // without this handler.
-                if (e.IsTerminating)
-                    throw (Exception)e.ExceptionObject;
-            }
-        }
-
-
         /// <summary>
         /// Waits for internet, runs LiveUpdate if enabled, reports files, then loads and starts the
         /// engine from the base directory.
@@ -206,7 +183,7 @@ namespace Velmetor.Bootstrapper
 
                 foreach (var engine in EngineLoader.GetAllLoadedAssemblies())
                 {
-                    engine.Value.Start(TrustFileAction, trusted, bootstrapperTrusted);
+                    engine.Value.Start();
                 }
             }
             catch (Exception ex)

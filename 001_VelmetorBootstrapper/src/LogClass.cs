@@ -31,7 +31,6 @@ namespace Velmetor.Bootstrapper
 				this.minLogSeverity = LogEventType.Aud;
 			}
 
-			this.minLogSeverity = LogEventType.Aud;
 			this.m_TextWriter = this.InitTextWriter();
 		}
 
