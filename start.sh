@@ -4,19 +4,11 @@
 # Ctrl+C (or SIGTERM) stops the service the way the service manager does.
 # The check result of the LiveUpdate stand-in comes from LIVEUPDATE_CHECK_RESULT, e.g.
 #   LIVEUPDATE_CHECK_RESULT=UPDATE_AVAILABLE ./start.sh
-set -e
 cd "$(dirname "$0")"
-root=$(pwd)
+. stubs/setup.sh
 port=${WEB_SERVICE_PORT:-8731}
 out="$root/002_VelmetorService/bin/Debug/net48"
-
-gcc -shared -fPIC -o stubs/native/libwinstubs.so stubs/native/winstubs.c
-dotnet build Velmetor.slnx -v q -nologo
 cp stubs/WeldaLioEngine/bin/Debug/net48/WeldaLioEngine.dll stubs/OOLiveUpdate/bin/Debug/net48/OOLiveUpdate.exe "$out/"
-
-mkdir -p run
-export MONO_REGISTRY_PATH="$root/run/registry" MONO_EVENTLOG_TYPE="local:$root/run/eventlog"
-export MONO_IOMAP=all LD_LIBRARY_PATH="$root/stubs/native"
 
 # The settings the bootstrapper reads (see the README).
 csharp -e '
