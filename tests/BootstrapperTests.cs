@@ -15,7 +15,7 @@ namespace Velmetor.Tests
 		/// <summary>Lines the engine stand-in wrote to the logs in its own domain.</summary>
 		private static int EngineLines(string what)
 		{
-			return Directory.GetFiles(LogClassTests.LogFolder, "*.log").Sum(file => Regex.Matches(LogClassTests.ReadShared(file), "Engine " + what + " in domain WeldaLioEngine").Count);
+			return Directory.GetFiles(Directory.CreateDirectory(LogClassTests.LogFolder).FullName, "*.log").Sum(file => Regex.Matches(LogClassTests.ReadShared(file), "Engine " + what + " in domain WeldaLioEngine").Count);
 		}
 
 		private static void WaitFor(Func<bool> condition)
