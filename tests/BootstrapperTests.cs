@@ -5,6 +5,7 @@ namespace Velmetor.Tests
 	using System;
 	using System.IO;
 	using System.Linq;
+	using System.Reflection;
 	using System.Text.RegularExpressions;
 	using System.Threading;
 
@@ -38,12 +39,17 @@ namespace Velmetor.Tests
 				string trustedFile = null;
 
 				Bootstrapper.Bootstrapper.Start(file => trustedFile = file, false);
+				var updateCheckThread = (Thread)typeof(Bootstrapper.Bootstrapper).GetField("UpdateCheckThread", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
+				// A second Start while running must not leave the first update thread behind.
+				Bootstrapper.Bootstrapper.Start(file => trustedFile = file, false);
 				WaitFor(() => EngineLines("started") > started);
 				Assert.Equal(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "WeldaLioEngine.dll"), trustedFile);
 				Assert.Equal(2, server.Reports().Count);
 
 				Bootstrapper.Bootstrapper.Stop();
 				Assert.True(EngineLines("stopped") > stopped);
+				Assert.True(updateCheckThread.Join(5000));
 			}
 		}
 	}

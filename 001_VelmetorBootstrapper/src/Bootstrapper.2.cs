@@ -36,7 +36,10 @@ namespace Velmetor.Bootstrapper
             TrustFileAction = trustFileAction;
             lock (StopLock)
             {
+                // Removed first, so a Start after a Stop hooks each handler once.
+                Application.ThreadException -= Application_ThreadException;
                 Application.ThreadException += Application_ThreadException;
+                AppDomain.CurrentDomain.UnhandledException -= CurrentDomain_UnhandledException;
                 AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
 
                 InitializeUpdateCheckThread();
@@ -69,7 +72,7 @@ namespace Velmetor.Bootstrapper
                 StopThread = true;
                 // Setting the flag before signalling lets the update thread see StopThread when it
                 // wakes on handle 0.
-                Event_ThreadRequest.Set();
+                Event_ThreadRequest?.Set();
                 try
                 {
                     //cancell Worker for waiting for internet connection
@@ -209,6 +212,11 @@ namespace Velmetor.Bootstrapper
         #region UpdateCheckThread
         private static void InitializeUpdateCheckThread()
         {
+            // A running update thread that was not asked to stop keeps its handles; a second
+            // Start creates no other thread.
+            if (UpdateCheckThread != null && UpdateCheckThread.IsAlive && !StopThread)
+                return;
+
             var serviceName = Constants.ServiceName;
 
             var eventName_LiveUpdate = serviceName + "_LiveUpdate";
@@ -219,7 +227,7 @@ namespace Velmetor.Bootstrapper
             Event_LiveUpdate = new EventWaitHandle(false, EventResetMode.AutoReset, eventName_LiveUpdate, out CanСreateNew_LiveUpdate);
             if (!CanСreateNew_LiveUpdate)
             {
-                LogClass.GeneralLog.WriteToLog(LogEventType.Crit, "Can´t create {0}", Event_LiveUpdate);
+                LogClass.GeneralLog.WriteToLog(LogEventType.Crit, "Can´t create {0}", eventName_LiveUpdate);
                 ServerCommunicator.SendErrorToServer("Can´t create " + eventName_LiveUpdate);
             }
 
