@@ -16,9 +16,9 @@ namespace Velmetor.Service
 
         protected override void OnStart(string[] args)
         {
-            // Start runs on a thread-pool thread so OnStart returns without waiting; no callback
-            // is passed.
-            _functionDelegate.BeginInvoke(null, null);
+            // Start runs on a thread-pool thread so OnStart returns without waiting; the callback
+            // ends the call, so an exception from Start is thrown again there and not lost.
+            _functionDelegate.BeginInvoke(_functionDelegate.EndInvoke, null);
         }
 
         protected override void OnStop()
