@@ -52,13 +52,14 @@ namespace Velmetor.Bootstrapper
         /// </summary>
         private static string Datei2MD5(string filePath)
         {
-            // The stream is not closed if hashing throws, so the file stays open until the stream
-            // is finalized.
-            FileStream fs = File.OpenRead(filePath);
-            MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
-            byte[] hashValue = md5.ComputeHash(fs);
-            fs.Close();
-            return BitConverter.ToString(hashValue).Replace("-", "").ToLower();
+            // The stream and the provider are closed even if hashing throws.
+            using (FileStream fs = File.OpenRead(filePath))
+            using (MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider())
+            {
+                byte[] hashValue = md5.ComputeHash(fs);
+                fs.Close();
+                return BitConverter.ToString(hashValue).Replace("-", "").ToLower();
+            }
         }
         #endregion
     }

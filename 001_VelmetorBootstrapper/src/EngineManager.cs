@@ -41,10 +41,13 @@ namespace Velmetor.Bootstrapper
 
         private static string Datei2MD5(string filePath)
         {
-            System.IO.FileStream dateiStream = System.IO.File.OpenRead(filePath);
-            System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create();
-            var hashByteArray = md5.ComputeHash(dateiStream);
-            dateiStream.Close();
+            byte[] hashByteArray;
+            using (System.IO.FileStream dateiStream = System.IO.File.OpenRead(filePath))
+            using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
+            {
+                hashByteArray = md5.ComputeHash(dateiStream);
+                dateiStream.Close();
+            }
 
             // BitConverter yields uppercase byte pairs joined by dashes, so bytes AB 01 become
             // "AB-01" and then "ab01"; an MD5 hash always ends up as 32 lowercase hex characters.

@@ -79,20 +79,22 @@ namespace Velmetor.Bootstrapper
                     return LiveUpdateExitCode.FAILURE;
                 }
 
-                var process = Process.Start(LiveUpdatePath, parameter);
-                if (bWaitForExit)
+                using (var process = Process.Start(LiveUpdatePath, parameter))
                 {
-                    process.WaitForExit();
-                    LogClass.GeneralLog.WriteToLog(LogEventType.Aud, "LiveUpdate returned {0}", process.ExitCode);
-                    // The exit code is cast straight to the enum, so combined flags or unknown
-                    // values pass through unchanged.
-                    return (LiveUpdateExitCode)process.ExitCode;
-                }
-                else
-                {
-                    // Without waiting the tool's real result is unknown, so SUCCESS only means the
-                    // process was started.
-                    return LiveUpdateExitCode.SUCCESS;
+                    if (bWaitForExit)
+                    {
+                        process.WaitForExit();
+                        LogClass.GeneralLog.WriteToLog(LogEventType.Aud, "LiveUpdate returned {0}", process.ExitCode);
+                        // The exit code is cast straight to the enum, so combined flags or unknown
+                        // values pass through unchanged.
+                        return (LiveUpdateExitCode)process.ExitCode;
+                    }
+                    else
+                    {
+                        // Without waiting the tool's real result is unknown, so SUCCESS only means the
+                        // process was started.
+                        return LiveUpdateExitCode.SUCCESS;
+                    }
                 }
             }
             catch (Exception ex)

@@ -99,17 +99,20 @@ namespace Velmetor.Bootstrapper
 
 			try
 			{
-				// Frame 2 is the caller of the public WriteToLog overload, since frames 0 and 1
-				// are the two WriteToLog methods.
+				// The first frame outside this class is the caller, since frame 0, the public
+				// WriteToLog overload and the LogException overloads all belong to it.
 				var stackTrace = new StackTrace();
+				var callerFrame = 1;
+				while (callerFrame < stackTrace.FrameCount - 1 && stackTrace.GetFrame(callerFrame).GetMethod().DeclaringType == typeof(LogClass))
+					callerFrame++;
 
 				string callingMethodName = string.Empty;
 				if (stackTrace.FrameCount > 2)
-					callingMethodName = stackTrace.GetFrame(2).GetMethod().Name;
+					callingMethodName = stackTrace.GetFrame(callerFrame).GetMethod().Name;
 
 				string callingClassName = string.Empty;
 				if (stackTrace.FrameCount > 2)
-					callingClassName = stackTrace.GetFrame(2).GetMethod().DeclaringType.Name;
+					callingClassName = stackTrace.GetFrame(callerFrame).GetMethod().DeclaringType.Name;
 
 				string logEntry = string.Format(CultureInfo.InvariantCulture, "<General>: {0}: {1}: {2}", callingClassName, callingMethodName, message);
 				string entryMessage = string.Format(CultureInfo.InvariantCulture, "{0} {1}[{2:000}]: <General>: {3}", DateTime.Now, eventType, Thread.CurrentThread.ManagedThreadId, logEntry);
@@ -129,8 +132,10 @@ namespace Velmetor.Bootstrapper
 			if (m_LastFileChange.Day == DateTime.Now.Day)
 				return;
 
-			// Opens a new file named by today's date, e.g. TalvaTo_2024-05-01.log; the previous
-			// writer stays registered in Trace.Listeners and is not disposed.
+			// Opens a new file named by today's date, e.g. TalvaTo_2024-05-01.log, after the
+			// previous writer is removed from Trace.Listeners and disposed.
+			Trace.Listeners.Remove(m_TextWriter);
+			m_TextWriter.Dispose();
 			m_TextWriter = InitTextWriter();
 		}
 

@@ -116,17 +116,24 @@ namespace Velmetor.Bootstrapper
 
 				// Get calling method name
 				var methodName = string.Empty;
-				// Frame 0 is this method and frame 1 is the public overload or LogException that
-				// called it, so frame 2 names the code that asked for the entry.
+				// Frame 0 is this method; the frames of this class above it (the public overload and
+				// the LogException overloads) are skipped, so the next frame names the code that
+				// asked for the entry.
+				var callerFrame = 1;
+				while (callerFrame < stack.FrameCount - 1 && stack.GetFrame(callerFrame).GetMethod().DeclaringType == typeof(LogClass))
+				{
+					callerFrame++;
+				}
+
 				if (stack.FrameCount > 2)
 				{
-					methodName = stack.GetFrame(2).GetMethod().Name;
+					methodName = stack.GetFrame(callerFrame).GetMethod().Name;
 				}
 
 				var className = string.Empty;
 				if (stack.FrameCount > 2)
 				{
-					className = stack.GetFrame(2).GetMethod().DeclaringType.Name;
+					className = stack.GetFrame(callerFrame).GetMethod().DeclaringType.Name;
 				}
 
 				var toCons = string.Format(CultureInfo.InvariantCulture, "<General>: {0}: {1}: {2}", className, methodName, message);
@@ -152,13 +159,15 @@ namespace Velmetor.Bootstrapper
 		public void CheckLogFileForUpdateAndRemoval()
 		{
 			// Only the day-of-month recorded when the file was last opened is compared with now;
-			// when they differ, a new writer is created.
+			// when they differ, the old writer is removed and closed and a new one is created.
 			if (this.m_LastFileChange.Day == DateTime.Now.Day)
 			{
 				// -> nothing to do...
 				return;
 			}
 
+			Trace.Listeners.Remove(this.m_TextWriter);
+			this.m_TextWriter.Dispose();
 			this.m_TextWriter = this.InitTextWriter();
 		}
 
