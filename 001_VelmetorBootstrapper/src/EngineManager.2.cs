@@ -57,7 +57,6 @@ namespace Velmetor.Bootstrapper
             using (MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider())
             {
                 byte[] hashValue = md5.ComputeHash(fs);
-                fs.Close();
                 return BitConverter.ToString(hashValue).Replace("-", "").ToLower();
             }
         }

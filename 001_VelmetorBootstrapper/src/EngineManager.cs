@@ -46,7 +46,6 @@ namespace Velmetor.Bootstrapper
             using (System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create())
             {
                 hashByteArray = md5.ComputeHash(dateiStream);
-                dateiStream.Close();
             }
 
             // BitConverter yields uppercase byte pairs joined by dashes, so bytes AB 01 become
