@@ -7,7 +7,7 @@
 cd "$(dirname "$0")"
 . stubs/setup.sh
 port=${WEB_SERVICE_PORT:-8731}
-out="$root/002_VelmetorService/bin/Debug/net48"
+out="$root/Velmetor.Service/bin/Debug/net48"
 cp stubs/WeldaLioEngine/bin/Debug/net48/WeldaLioEngine.dll stubs/OOLiveUpdate/bin/Debug/net48/OOLiveUpdate.exe "$out/"
 
 # The settings the bootstrapper reads (see the README).
