@@ -220,12 +220,12 @@ namespace Velmetor.Bootstrapper
             var serviceName = Constants.ServiceName;
 
             var eventName_LiveUpdate = serviceName + "_LiveUpdate";
-            bool CanСreateNew_LiveUpdate;
+            bool createdNew_LiveUpdate;
             // The named event lets the installer signal a LiveUpdate check; if the name already
             // exists the handle is still opened and used, and only a log entry and error report
             // are made.
-            Event_LiveUpdate = new EventWaitHandle(false, EventResetMode.AutoReset, eventName_LiveUpdate, out CanСreateNew_LiveUpdate);
-            if (!CanСreateNew_LiveUpdate)
+            Event_LiveUpdate = new EventWaitHandle(false, EventResetMode.AutoReset, eventName_LiveUpdate, out createdNew_LiveUpdate);
+            if (!createdNew_LiveUpdate)
             {
                 LogClass.GeneralLog.WriteToLog(LogEventType.Crit, "Can´t create {0}", eventName_LiveUpdate);
                 ServerCommunicator.SendErrorToServer("Can´t create " + eventName_LiveUpdate);
