@@ -38,8 +38,8 @@ namespace Velmetor.Bootstrapper
                 return true;
             }
 
-            LogClass.GeneralLog.WriteToLog(LogEventType.Aud, "Internet-Connection-Type: " + connectionType, new object[] {});
-            LogClass.GeneralLog.WriteToLog(LogEventType.Aud, "Internet-Connection-Name: " + connectionName, new object[] {});
+            LogClass.GeneralLog.WriteToLog(LogEventType.Aud, "Internet-Connection-Type: " + connectionType);
+            LogClass.GeneralLog.WriteToLog(LogEventType.Aud, "Internet-Connection-Name: " + connectionName);
 
             // The proxy details are only logged here to help diagnose why no connection was seen;
             // they do not affect the wait.
@@ -47,14 +47,14 @@ namespace Velmetor.Bootstrapper
             ServerCommunicator.WinHttpGetDefaultProxyConfiguration(ref proxyInfo);
             if (proxyInfo.lpszProxy != null)
             {
-                LogClass.GeneralLog.WriteToLog(LogEventType.Aud, "AccessType: " + proxyInfo.dwAccessType, new object[] {});
-                LogClass.GeneralLog.WriteToLog(LogEventType.Aud, "Proxy: " + proxyInfo.lpszProxy, new object[] {});
-                LogClass.GeneralLog.WriteToLog(LogEventType.Aud, "ProxyBypass: " + proxyInfo.lpszProxyBypass, new object[] {});
+                LogClass.GeneralLog.WriteToLog(LogEventType.Aud, "AccessType: " + proxyInfo.dwAccessType);
+                LogClass.GeneralLog.WriteToLog(LogEventType.Aud, "Proxy: " + proxyInfo.lpszProxy);
+                LogClass.GeneralLog.WriteToLog(LogEventType.Aud, "ProxyBypass: " + proxyInfo.lpszProxyBypass);
             }
             else
-                LogClass.GeneralLog.WriteToLog(LogEventType.Aud, "No Proxy!", new object[] {});
+                LogClass.GeneralLog.WriteToLog(LogEventType.Aud, "No Proxy!");
 
-            LogClass.GeneralLog.WriteToLog(LogEventType.Aud, "No internet available", new object[] {});
+            LogClass.GeneralLog.WriteToLog(LogEventType.Aud, "No internet available");
             while (!IsConnectedToInternet(out connectionType, out connectionName))
             {
                 // A null worker means the wait cannot be cancelled and the loop runs until a
@@ -65,7 +65,7 @@ namespace Velmetor.Bootstrapper
             }
 
             Registry.SettingsClass.InternetAvailable = true;
-            LogClass.GeneralLog.WriteToLog(LogEventType.Aud, "Internet available", new object[] {});
+            LogClass.GeneralLog.WriteToLog(LogEventType.Aud, "Internet available");
 
             return true;
         }

@@ -50,8 +50,7 @@ namespace Velmetor.Bootstrapper
 
             // BitConverter yields uppercase byte pairs joined by dashes, so bytes AB 01 become
             // "AB-01" and then "ab01"; an MD5 hash always ends up as 32 lowercase hex characters.
-            var returnString = BitConverter.ToString(hashByteArray).Replace("-", "").ToLower();
-            return returnString;
+            return BitConverter.ToString(hashByteArray).Replace("-", "").ToLower();
         }
     }
 }
