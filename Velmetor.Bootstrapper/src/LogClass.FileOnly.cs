@@ -141,11 +141,11 @@ namespace Velmetor.Bootstrapper
 
 		private TextWriterTraceListener InitTextWriter()
 		{
-			var assemblyName = "TalvaTo";
-			if (!String.IsNullOrEmpty(assemblyName))
+			var productInformationName = "TalvaTo";
+			if (!String.IsNullOrEmpty(productInformationName))
 			{
 				var dateString = DateTime.Today.ToString("yyyy-MM-dd", CultureInfo.CurrentCulture);
-				Filename = String.Format(CultureInfo.CurrentCulture, "{0}_{1}.log", assemblyName, dateString);
+				Filename = String.Format(CultureInfo.CurrentCulture, "{0}_{1}.log", productInformationName, dateString);
 				PathFilename = Path.Combine(GetOurProgramDataFolder(), Filename);
 
 				m_TextWriter = new TextWriterTraceListener(PathFilename);
@@ -179,8 +179,7 @@ namespace Velmetor.Bootstrapper
 		#region Static Helper routines
 		private static string GetOurProgramDataFolder()
 		{
-			var commonAppData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-			return GetOurProgramDataFolder(commonAppData);
+			return GetOurProgramDataFolder(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData));
 		}
 
 		/// <summary>
