@@ -21,14 +21,14 @@ namespace Velmetor.Bootstrapper
             {
                 LogClass.GeneralLog.LogException(ex);
 
-                int Desc;
+                int connectionType;
                 StringBuilder sb = new StringBuilder(1024);
 
                 // The length passed must match the StringBuilder capacity so the call never writes
                 // past the buffer; the last argument is reserved and must be 0.
-                bool status = CheckInternetConnection.InternetGetConnectedStateEx(out Desc, sb, 1024, 0);
+                bool status = CheckInternetConnection.InternetGetConnectedStateEx(out connectionType, sb, 1024, 0);
 
-                LogClass.GeneralLog.WriteToLog(LogEventType.Aud, "Internet-Connection-Type (Connected: " + status.ToString() + "): " + Desc.ToString());
+                LogClass.GeneralLog.WriteToLog(LogEventType.Aud, "Internet-Connection-Type (Connected: " + status + "): " + connectionType);
                 LogClass.GeneralLog.WriteToLog(LogEventType.Aud, "Internet-Connection-Name: " + sb);
 
                 return null;
@@ -54,12 +54,12 @@ namespace Velmetor.Bootstrapper
                 {
                     LogClass.GeneralLog.LogException(ex);
 
-                    int Desc;
+                    int connectionType;
                     StringBuilder sb = new StringBuilder(1024);
 
-                    bool status = CheckInternetConnection.InternetGetConnectedStateEx(out Desc, sb, 1024, 0);
+                    bool status = CheckInternetConnection.InternetGetConnectedStateEx(out connectionType, sb, 1024, 0);
 
-                    LogClass.GeneralLog.WriteToLog(LogEventType.Aud, "Internet-Connection-Type (Connected: " + status.ToString() + "): " + Desc.ToString());
+                    LogClass.GeneralLog.WriteToLog(LogEventType.Aud, "Internet-Connection-Type (Connected: " + status + "): " + connectionType);
                     LogClass.GeneralLog.WriteToLog(LogEventType.Aud, "Internet-Connection-Name: " + sb);
                 }
             }
